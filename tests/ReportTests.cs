@@ -1,0 +1,70 @@
+using System.Diagnostics;
+using System.Reflection;
+using Xunit;
+
+public class ReportTests
+{
+    const string Server = "-mbservername=EXCH01";
+
+    static string Metadata(string key) =>
+        typeof(ReportTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
+
+    /// <summary>Runs the program under mono in a new working folder; returns its console and its MailboxDetails.txt.</summary>
+    static (string Console, string File) Run(params string[] args)
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var start = new ProcessStartInfo("mono") { WorkingDirectory = folder, RedirectStandardOutput = true };
+        start.ArgumentList.Add(Metadata("Program"));
+        foreach (string arg in args) start.ArgumentList.Add(arg);
+        start.Environment["TZ"] = "UTC";
+        using Process process = Process.Start(start);
+        string console = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        string file = Path.Combine(folder, "MailboxDetails.txt");
+        string details = File.Exists(file) ? File.ReadAllText(file) : null;
+        Directory.Delete(folder, true);
+        return (console, details);
+    }
+
+    [Theory]
+    [InlineData]
+    [InlineData("-?")]
+    public void UsageIsPrintedWithoutArgumentsOrForHelp(params string[] args)
+    {
+        string console = Run(args).Console;
+        Assert.StartsWith("usage:", console);
+        Assert.Contains(" -mbservername=", console);
+    }
+
+    [Fact]
+    public void MissingMailboxSwitchIsRejectedWithoutWalking()
+    {
+        Assert.Equal("*** Invalid arguments ***", Run(Server, "-privatestores").Console.Trim());
+    }
+
+    [Fact]
+    public void ReportHasOneRecordPerMailboxOfTheServer()
+    {
+        var (console, file) = Run(Server, "-casservername=localhost:1", "-privatestores", "-mailbox", "-noattachments");
+        Assert.Equal(console, file);
+        string[] lines = console.TrimEnd().Split('\n');
+        Assert.Equal(new[]
+        {
+            "UserName|alice|StorageGroupName|First Storage Group|StoreName|Mailbox Database|LastLogonTime|1796117400|MailboxSize|20480|Count|3",
+            "UserName|bob|StorageGroupName|First Storage Group|StoreName|Mailbox Database|LastLogonTime|1796233510|MailboxSize|8192|Count|1",
+            "UserName|carol|StorageGroupName|First Storage Group|StoreName|Executives|LastLogonTime|0|MailboxSize|4096|Count|2",
+            "UserName|dave|StorageGroupName|Second Storage Group|StoreName|Archive|LastLogonTime|0|MailboxSize|0|Count|0",
+        }, lines.Where(line => line.StartsWith("UserName|")).Order());
+        Assert.Equal(4, lines.Count(line => line == "EndMailbox***"));
+        Assert.Equal("EndData***", lines[^1]);
+    }
+
+    [Fact]
+    public void UnknownServerPrintsTheExceptionToConsoleAndFile()
+    {
+        var (console, file) = Run("-mbservername=NOSUCHSERVER", "-casservername=localhost:1", "-privatestores", "-mailbox", "-noattachments");
+        Assert.StartsWith("Exception while calling GetExchangeServer ::", console);
+        Assert.Contains("NOSUCHSERVER", console);
+        Assert.Equal(console, file);
+    }
+}
