@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Xunit;
 
@@ -66,5 +68,39 @@ public class ReportTests
         Assert.StartsWith("Exception while calling GetExchangeServer ::", console);
         Assert.Contains("NOSUCHSERVER", console);
         Assert.Equal(console, file);
+    }
+
+    [Fact]
+    public void AttachmentsOfEachItemAreListedThroughTheEwsStandIn()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string certificate = Metadata("Certificate");
+        var start = new ProcessStartInfo("dotnet", [Metadata("ExchangeServer"), port.ToString(), certificate + ".crt", certificate + ".key"])
+            { RedirectStandardOutput = true };
+        using Process server = Process.Start(start);
+        try
+        {
+            for (int tries = 0; ; tries++)
+            {
+                try { using var client = new TcpClient("localhost", port); break; }
+                catch (SocketException) when (tries < 100) { Thread.Sleep(100); }
+            }
+            var (console, file) = Run(Server, "-casservername=localhost:" + port, "-privatestores", "-mailbox");
+            Assert.Equal(console, file);
+            List<string> lines = console.Split('\n').ToList();
+            Assert.Equal(new[]
+            {
+                "MsgDelDate|1796026500", "FileName|report.txt|Size|21", "FileName|Fwd: minutes|Size|73",
+                "MsgDelDate|1795860000", "FileName|plan.txt|Size|9", "", "EndMailbox***",
+            }, lines.SkipWhile(line => !line.StartsWith("UserName|alice|")).Skip(1).Take(7));
+            Assert.Equal(new[] { "", "EndMailbox***" }, lines.SkipWhile(line => !line.StartsWith("UserName|bob|")).Skip(1).Take(2));
+        }
+        finally
+        {
+            server.Kill();
+        }
     }
 }
