@@ -45,28 +45,24 @@ XElement Answer(XElement operation, XElement mailbox)
             var folders = mailbox.Descendants("Folder").ToList();
             messages = new[] { Success(name, new XElement(m + "RootFolder",
                 new XAttribute("TotalItemsInView", folders.Count), new XAttribute("IncludesLastItemInRange", true),
-                new XElement(t + "Folders", folders.Select(folder => new XElement(t + "Folder", new XElement(t + "FolderId", new XAttribute("Id", (string)folder.Attribute("Id")))))))) };
+                new XElement(t + "Folders", folders.Select(folder => new XElement(t + "Folder", Id("FolderId", folder)))))) };
             break;
         case "FindItem":
-            messages = Each(operation, mailbox, "FolderId", "Folder", folder => new XElement(m + "RootFolder",
+            messages = Each(operation, mailbox, "FolderId", ["Folder"], folder => new XElement(m + "RootFolder",
                 new XAttribute("TotalItemsInView", folder.Elements("Item").Count()), new XAttribute("IncludesLastItemInRange", true),
-                new XElement(t + "Items", folder.Elements("Item").Select(item => new XElement(t + "Message", ItemId(item))))));
+                new XElement(t + "Items", folder.Elements("Item").Select(item => new XElement(t + "Message", Id("ItemId", item))))));
             break;
         case "GetItem":
-            messages = Each(operation, mailbox, "ItemId", "Item", item => new XElement(m + "Items", new XElement(t + "Message",
-                ItemId(item),
-                item.HasElements ? new XElement(t + "Attachments", item.Elements().Select(attachment => new XElement(t + attachment.Name.LocalName,
-                    new XElement(t + "AttachmentId", new XAttribute("Id", (string)attachment.Attribute("Id"))),
-                    new XElement(t + "Name", (string)attachment.Attribute("Name"))))) : null,
+            messages = Each(operation, mailbox, "ItemId", ["Item"], item => new XElement(m + "Items", new XElement(t + "Message",
+                Id("ItemId", item),
+                item.HasElements ? new XElement(t + "Attachments", item.Elements().Select(attachment => Attachment(attachment))) : null,
                 new XElement(t + "DateTimeCreated", (string)item.Attribute("Created")),
                 new XElement(t + "HasAttachments", item.HasElements))));
             break;
         case "GetAttachment":
             bool mime = (bool?)operation.Descendants(t + "IncludeMimeContent").FirstOrDefault() == true;
-            messages = Each(operation, mailbox, "AttachmentId", null, attachment => new XElement(m + "Attachments",
-                new XElement(t + attachment.Name.LocalName,
-                    new XElement(t + "AttachmentId", new XAttribute("Id", (string)attachment.Attribute("Id"))),
-                    new XElement(t + "Name", (string)attachment.Attribute("Name")),
+            messages = Each(operation, mailbox, "AttachmentId", ["FileAttachment", "ItemAttachment"], attachment => new XElement(m + "Attachments",
+                Attachment(attachment,
                     attachment.Name == "FileAttachment"
                         ? new XElement(t + "Content", Base64(attachment.Value))
                         : new XElement(t + "Message", mime ? new XElement(t + "MimeContent", new XAttribute("CharacterSet", "UTF-8"), Base64(attachment.Value)) : null))));
@@ -78,13 +74,13 @@ XElement Answer(XElement operation, XElement mailbox)
 }
 
 // One response message per id of the request, in its order: the element that the mailbox holds with
-// that id (of the given kind, or any attachment), or an error where it holds none.
-IEnumerable<XElement> Each(XElement operation, XElement mailbox, string idName, string kind, Func<XElement, XElement> content)
+// that id (of one of the given kinds), or an error where it holds none.
+IEnumerable<XElement> Each(XElement operation, XElement mailbox, string idName, string[] kinds, Func<XElement, XElement> content)
 {
     string name = operation.Name.LocalName;
     foreach (XElement id in operation.Descendants(t + idName))
     {
-        XElement found = mailbox.Descendants().FirstOrDefault(element => (kind == null ? element.Name != "Folder" && element.Name != "Item" : element.Name == kind)
+        XElement found = mailbox.Descendants().FirstOrDefault(element => kinds.Contains(element.Name.LocalName)
             && (string)element.Attribute("Id") == (string)id.Attribute("Id"));
         yield return found == null
             ? new XElement(m + name + "ResponseMessage", new XAttribute("ResponseClass", "Error"),
@@ -97,6 +93,10 @@ IEnumerable<XElement> Each(XElement operation, XElement mailbox, string idName, 
 XElement Success(string name, XElement content) =>
     new XElement(m + name + "ResponseMessage", new XAttribute("ResponseClass", "Success"), new XElement(m + "ResponseCode", "NoError"), content);
 
-XElement ItemId(XElement item) => new XElement(t + "ItemId", new XAttribute("Id", (string)item.Attribute("Id")));
+XElement Id(string idName, XElement element) => new XElement(t + idName, new XAttribute("Id", (string)element.Attribute("Id")));
+
+// A FileAttachment or ItemAttachment element with the attachment's id and name, then what follows.
+XElement Attachment(XElement attachment, params object[] more) =>
+    new XElement(t + attachment.Name.LocalName, Id("AttachmentId", attachment), new XElement(t + "Name", (string)attachment.Attribute("Name")), more);
 
 string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
