@@ -38,16 +38,18 @@ public class ReportTests
         Assert.Contains(" -mbservername=", console);
     }
 
-    [Fact]
-    public void MissingMailboxSwitchIsRejectedWithoutWalking()
+    [Theory]
+    [InlineData(Server, "-privatestores")]
+    [InlineData(Server, "-privatestores", "-mailbox")]
+    public void MissingSwitchOrCasServerIsRejectedWithoutWalking(params string[] args)
     {
-        Assert.Equal("*** Invalid arguments ***", Run(Server, "-privatestores").Console.Trim());
+        Assert.Equal("*** Invalid arguments ***", Run(args).Console.Trim());
     }
 
     [Fact]
     public void ReportHasOneRecordPerMailboxOfTheServer()
     {
-        var (console, file) = Run(Server, "-casservername=localhost:1", "-privatestores", "-mailbox", "-noattachments");
+        var (console, file) = Run(Server, "-privatestores", "-mailbox", "-noattachments");
         Assert.Equal(console, file);
         string[] lines = console.TrimEnd().Split('\n');
         Assert.Equal(new[]
@@ -64,7 +66,7 @@ public class ReportTests
     [Fact]
     public void UnknownServerPrintsTheExceptionToConsoleAndFile()
     {
-        var (console, file) = Run("-mbservername=NOSUCHSERVER", "-casservername=localhost:1", "-privatestores", "-mailbox", "-noattachments");
+        var (console, file) = Run("-mbservername=NOSUCHSERVER", "-privatestores", "-mailbox", "-noattachments");
         Assert.StartsWith("Exception while calling GetExchangeServer ::", console);
         Assert.Contains("NOSUCHSERVER", console);
         Assert.Equal(console, file);
