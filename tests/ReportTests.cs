@@ -95,9 +95,10 @@ public class ReportTests
             List<string> lines = console.Split('\n').ToList();
             Assert.Equal(new[]
             {
+                "ERROR *** Failed to get items of folder",
                 "MsgDelDate|1796026500", "FileName|report.txt|Size|21", "FileName|Fwd: minutes|Size|73",
                 "MsgDelDate|1795860000", "FileName|plan.txt|Size|9", "", "EndMailbox***",
-            }, lines.SkipWhile(line => !line.StartsWith("UserName|alice|")).Skip(1).Take(7));
+            }, lines.SkipWhile(line => !line.StartsWith("UserName|alice|")).Skip(1).Take(8));
             Assert.Equal(new[] { "", "EndMailbox***" }, lines.SkipWhile(line => !line.StartsWith("UserName|bob|")).Skip(1).Take(2));
         }
         finally

@@ -74,14 +74,14 @@ XElement Answer(XElement operation, XElement mailbox)
 }
 
 // One response message per id of the request, in its order: the element that the mailbox holds with
-// that id (of one of the given kinds), or an error where it holds none.
+// that id (of one of the given kinds), or an error where it holds none or only a Deleted one.
 IEnumerable<XElement> Each(XElement operation, XElement mailbox, string idName, string[] kinds, Func<XElement, XElement> content)
 {
     string name = operation.Name.LocalName;
     foreach (XElement id in operation.Descendants(t + idName))
     {
         XElement found = mailbox.Descendants().FirstOrDefault(element => kinds.Contains(element.Name.LocalName)
-            && (string)element.Attribute("Id") == (string)id.Attribute("Id"));
+            && (string)element.Attribute("Id") == (string)id.Attribute("Id") && element.Attribute("Deleted") == null);
         yield return found == null
             ? new XElement(m + name + "ResponseMessage", new XAttribute("ResponseClass", "Error"),
                 new XElement(m + "MessageText", "The specified object was not found in the store."),
