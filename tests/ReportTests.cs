@@ -18,7 +18,7 @@ public class ReportTests
         var start = new ProcessStartInfo("mono") { WorkingDirectory = folder, RedirectStandardOutput = true };
         start.ArgumentList.Add(Metadata("Program"));
         foreach (string arg in args) start.ArgumentList.Add(arg);
-        start.Environment["TZ"] = "UTC";
+        start.Environment["TZ"] = "Australia/Sydney";
         using Process process = Process.Start(start);
         string console = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
