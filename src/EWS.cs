@@ -52,11 +52,6 @@ namespace ttMailboxes2007.EWS
         }
     }
 
-    /// <summary>The binding that GetExchangeServer creates; it is an ExchangeServiceBinding.</summary>
-    public class GetExchangeServiceBinding : ExchangeServiceBinding
-    {
-    }
-
     [XmlType(Namespace = Xmlns.T), XmlRoot("ExchangeImpersonation", Namespace = Xmlns.T, IsNullable = false)]
     public class ExchangeImpersonationType : SoapHeader
     {
